@@ -37,7 +37,14 @@ namespace KIExpertUpdate
                     // ms give it about 4 seconds. After that the copy is still attempted.
                     while (Process.GetProcessesByName(procesKojiTrazimo).Length > 0 && (i < maxBrojPokusaja))
                     {
-                        Process.GetProcessById(processId).Kill();
+                        try
+                        {
+                            Process.GetProcessById(processId).Kill();
+                        }
+                        catch (Exception)
+                        {
+                            // proces je već završio
+                        }
 
                         i++;
                         Thread.Sleep(pauza);

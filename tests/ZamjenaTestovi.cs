@@ -76,11 +76,13 @@ namespace KIExpertUpdate.Testovi
             Assert.Equal("ostalo", log[log.Length - 1]);
         }
 
-        [Fact]
-        public void ProgramKojiSeNeZatvoriUpisujeGresku()
+        [Theory]
+        [InlineData("exec sleep 30")]
+        [InlineData("./$0 30 & wait")]
+        public void ProgramKojiSeNeZatvoriUpisujeGresku(string ostatak)
         {
-            // roditelj ne pokupi ubijeno dijete, pa mu ime ostaje na popisu
-            Process roditelj = Pokreni("sh", "-c './" + ime + " 30 & exec sleep 30'");
+            // ime ostaje na popisu: roditelj ne pokupi ubijeno dijete, ili drugo radi
+            Process roditelj = Pokreni("sh", "-c './" + ime + " 30 & " + ostatak + "' " + ime);
             Thread.Sleep(500);
             Update(Process.GetProcessesByName(ime)[0].Id.ToString());
             roditelj.Kill();
