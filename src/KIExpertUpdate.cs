@@ -64,18 +64,18 @@ namespace KIExpertUpdate
                 // traži datoteke s oznakom ~#$ sve obrise
                 string[] listaFajlova = Directory.GetFiles(Directory.GetCurrentDirectory(), "*.*", SearchOption.AllDirectories);
 
-                string hlp = string.Empty;
+                string instalirana = string.Empty;
                 foreach (string datoteka in listaFajlova)
                 {
                     if (datoteka.Contains("~#$"))
                     {
                         // format datoteka~#$verzija.ekstenzija
-                        hlp = datoteka.Remove(datoteka.IndexOf("~#$"), 3);
+                        instalirana = datoteka.Remove(datoteka.IndexOf("~#$"), 3);
                         // File.Replace needs the target file to exist, so a tagged file with no
                         // installed counterpart throws and ends the loop.
-                        File.Replace(datoteka, hlp, hlp + "backup_", true);
+                        File.Replace(datoteka, instalirana, instalirana + "backup_", true);
                         File.Delete(datoteka);
-                        File.Delete(hlp + "backup_");
+                        File.Delete(instalirana + "backup_");
                     }
                 }
 
